@@ -36,7 +36,7 @@ namespace RalveLix
         public bool IsReadyToStart(object parameter)
         {
             InMemoryData data = (InMemoryData)parameter;
-            userSettings settings = data.userSettings;
+            UserSettings settings = data.userSettings;
 
             // Course 1: Check, Is backup Feature enabled.
             if (settings.EnableBackup == false)
@@ -51,7 +51,7 @@ namespace RalveLix
         {
             InMemoryData data = (InMemoryData)parameters;
             #region Code...
-            userSettings settings = data.userSettings;
+            UserSettings settings = data.userSettings;
 
             // Course 2: Check, is duration completed yet. Check from GlobalSetting.DB
             string key = string.Empty;

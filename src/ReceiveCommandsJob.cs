@@ -429,7 +429,7 @@ namespace RalveLix
                             bool overwrite = false;
 
 
-                            DateToPathHelper indexHeader = new DateToPathHelper(StaticUtil.GetEligibleDateTime(files[0], out overwrite), data);
+                            DateToPathHelper indexHeader = new DateToPathHelper(StaticUtil.GetEligibleDateTime(files[0], ref overwrite), data);
                             string oldIndexFile = indexHeader.GetIndexFileWithFullPath();
 
                             if (Directory.Exists(newFolderPath))

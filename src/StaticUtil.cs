@@ -20,6 +20,7 @@ namespace RalveLix
 {
     public static class StaticUtil
     {
+        public static string ASSEMBLY_VERSION = garsaLinVersion.CurrentVersion;
         public static string COMMON_LOG_FILE = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\garsaLin\\garsaLinLog.txt";
         static long LOG_FILE_ROUNDOFF_SIZE = 5 * 1024 * 1024; // 5 MB
 

@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.Text;
 using System.Runtime.Serialization;
 using OpenPop.Mime;
-using OpenPop.Common.Logging;
 
 namespace HelperFunctions
 {
