@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace RalveLix.Tests
+{
+    /// <summary>
+    /// The stores the program keeps its settings in: the registry through CRegistry, and the
+    /// key=value files of FileBasedDB and DictionaryOnFile.
+    /// </summary>
+    public class SettingsStoreTests
+    {
+        [Fact]
+        public void RegistryValuesReadBackAsWindow1ParsesThem()
+        {
+            CRegistry registry = new CRegistry();
+            registry.BaseRegistryKey = Microsoft.Win32.Registry.CurrentUser;
+            registry.SubKey = "Software\\garsaLin\\Tests" + Guid.NewGuid().ToString("N") + "\\Settings\\";
+            Assert.Equal(string.Empty, registry.Read("ScanPaths"));
+
+            bool? isChecked = true;
+            registry.Write("AutoTAG", isChecked);
+            registry.Write("EnableBackup", false);
+            registry.Write("ScanPaths", string.Join(",", new[] { "c:\\one", "c:\\two" }));
+
+            Assert.True(bool.Parse(registry.Read("AutoTAG")));
+            Assert.False(bool.Parse(registry.Read("EnableBackup")));
+            Assert.Equal(new[] { "c:\\one", "c:\\two" }, registry.Read("ScanPaths").Split(','));
+            Assert.Equal(string.Empty, registry.Read("OutputPath"));
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(registry.SubKey.TrimEnd('\\'));
+        }
+
+        [Fact]
+        public void FileBasedDBMatchesKeysByPrefixAndUpdatesInPlace()
+        {
+            string file = Path.Combine(TestFolders.New(), "settings.txt");
+            FileBasedDB db = new FileBasedDB(file);
+            Assert.Null(db.Read("LastSent"));
+            Assert.Equal(0, db.ReadInt("IntervalInMinutes"));
+
+            db.Write("IntervalInMinutes", "720");
+            db.Write("LastSent", "x");
+            db.Write("IntervalInMinutes", "360");
+
+            Assert.Equal(new[] { "IntervalInMinutes=360", "LastSent=x" }, File.ReadAllLines(file));
+            Assert.Equal(360, db.ReadInt("intervalinminutes"));
+            Assert.Equal("x", db.Read("Last"));
+            Assert.Null(db.ReadDateTime("LastSent"));
+        }
+
+        [Fact]
+        public void DictionaryOnFileMergesOnFlushAndKeepsItsOwnValues()
+        {
+            string file = Path.Combine(TestFolders.New(), "replica.txt");
+            File.WriteAllLines(file, new[] { "shared = old", "kept=1" });
+            DictionaryOnFile first = new DictionaryOnFile(file);
+            DictionaryOnFile.SetAndFlush(file, "other", "2");
+
+            first.Set("shared", "new");
+            Assert.Equal("new", first.Get("shared"));
+            Assert.Equal("1", first.Get("kept"));
+            Assert.Equal("none", first.Get("other", "none"));
+            Assert.Throws<Exception>(() => first.Get("missing"));
+            first.Flush();
+
+            Assert.Equal(new[] { "kept=1", "other=2", "shared=new" }, File.ReadAllLines(file).OrderBy(line => line));
+        }
+    }
+}
