@@ -345,6 +345,7 @@ namespace RalveLix
                         {
                             File.Delete("UpdateModule.exe");
                         }
+                        btnStartStop_Click(null, null);
                     }
                     catch(Exception excep)
                     {
@@ -955,7 +956,20 @@ namespace RalveLix
                     UpdateStartButton(running);
                     EnableAllOtherControl(!running);
                     TitleUpdateTimer.Start();
-                    mainEngine.Start(LoadUsersInput());
+                    InMemoryData data = LoadUsersInput();
+                    try
+                    {
+                        DeleteStartupFolderShortcuts("garsaLin.exe");
+                        if (data.userSettings.LaunchOnStartup)
+                        {
+                            CreateStartupFolderShortcut();
+                        }
+                    }
+                    catch (Exception excep)
+                    {
+                        StaticUtil.LogException("Can't set launch on startup", excep);
+                    }
+                    mainEngine.Start(data);
                 }
             }
             catch (Exception excep)
