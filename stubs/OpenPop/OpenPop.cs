@@ -1,7 +1,9 @@
 // Stand-in for OpenPop.NET (not served by any package registry here): only the members that
 // ReceiveCommandsJob calls. The POP3 protocol and the MIME parsing are handed on to MailKit.
 using System;
+using System.IO;
 using System.Linq;
+using System.Text;
 using MailKit.Security;
 using MimeKit;
 
@@ -90,10 +92,16 @@ namespace OpenPop.Mime
             get { return part is TextPart; }
         }
 
+        /// <summary>
+        /// The decoded body in its charset, with its line endings as sent.
+        /// </summary>
         public string GetBodyAsText()
         {
-            TextPart text = part as TextPart;
-            return text == null ? string.Empty : text.Text;
+            using (MemoryStream content = new MemoryStream())
+            {
+                part.Content.DecodeTo(content);
+                return (part.ContentType.CharsetEncoding ?? Encoding.UTF8).GetString(content.ToArray());
+            }
         }
     }
 
