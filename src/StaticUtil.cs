@@ -118,9 +118,10 @@ namespace RalveLix
                 // change what nob asks
                 KeyValuePair<int, string> newValues = ConvertNobToInterval(nob);
                 intervalInMinutes = newValues.Key;
-                // The file is rewritten with exactly these two keys, so any other settings in it
-                // are dropped. LastSent must already exist or the indexer throws.
-                string[] newContents = new string[2] { "IntervalInMinutes=" + newValues.Key, "LastSent=" + dictSettings["LastSent"] };
+                // Only IntervalInMinutes changes; the file's other settings are written back as
+                // they were.
+                dictSettings["IntervalInMinutes"] = newValues.Key.ToString();
+                string[] newContents = dictSettings.Select(pair => pair.Key + "=" + pair.Value).ToArray();
                 File.WriteAllLines(filePathForEmail, newContents);
                 SendLog(String.Format("Speed is changed to : {0}, you will receive TAG emails: {1}", nob, newValues.Value));
 
