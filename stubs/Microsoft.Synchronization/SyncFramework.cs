@@ -99,7 +99,7 @@ namespace Microsoft.Synchronization
                     if (File.Exists(to))
                         File.Delete(to);
                 }
-                else if (!File.Exists(to) || !destination.SameContent(from, to))
+                else if (!File.Exists(to) || !FileSyncProvider.SameContent(source, destination, from, to))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(to));
                     File.Copy(from, to, true);
@@ -192,9 +192,13 @@ namespace Microsoft.Synchronization.Files
                 .ToList();
         }
 
-        internal bool SameContent(string first, string second)
+        /// <summary>
+        /// Compared by content when either provider asks for CompareFileStreams, else by write
+        /// time and size.
+        /// </summary>
+        internal static bool SameContent(FileSyncProvider source, FileSyncProvider destination, string first, string second)
         {
-            if ((options & FileSyncOptions.CompareFileStreams) == 0)
+            if (((source.options | destination.options) & FileSyncOptions.CompareFileStreams) == 0)
                 return File.GetLastWriteTimeUtc(first) == File.GetLastWriteTimeUtc(second) && new FileInfo(first).Length == new FileInfo(second).Length;
             return File.ReadAllBytes(first).SequenceEqual(File.ReadAllBytes(second));
         }
