@@ -16,7 +16,7 @@ namespace RalveLix.Tests
         {
             CRegistry registry = new CRegistry();
             registry.BaseRegistryKey = Microsoft.Win32.Registry.CurrentUser;
-            registry.SubKey = "Software\\garsaLin\\Tests" + Guid.NewGuid().ToString("N") + "\\Settings\\";
+            registry.SubKey = "Software\\garsaLinTests" + Guid.NewGuid().ToString("N") + "\\";
             Assert.Equal(string.Empty, registry.Read("ScanPaths"));
 
             bool? isChecked = true;
