@@ -142,7 +142,6 @@ namespace MailServer
                         session.Writer.WriteLine("220 Ready to start TLS");
                         SslStream ssl = new SslStream(stream, false);
                         ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
-                        stream = ssl;
                         session = new Session(ssl);
                         secured = true;
                         break;
@@ -219,9 +218,8 @@ namespace MailServer
             {
                 string[] parts = line.Split(' ');
                 string verb = parts[0].ToUpperInvariant();
-                int number;
+                int number = 0;
                 bool valid = messages != null && parts.Length > 1 && int.TryParse(parts[1], out number) && number >= 1 && number <= messages.Count && !deleted.Contains(number);
-                number = valid ? int.Parse(parts[1]) : 0;
                 switch (verb)
                 {
                     case "USER":
