@@ -271,12 +271,11 @@ namespace RalveLix
                     Agent = new SyncOrchestrator();
                     Agent.LocalProvider = agent1;
                     Agent.RemoteProvider = agent2;
-                    Agent.Direction = SyncDirectionOrder.UploadAndDownload;
+                    Agent.Direction = SyncDirectionOrder.Upload;
 
                     StaticUtil.SendDebugLog("Starting Synchronizer..");
                     Agent.Synchronize();
                     StaticUtil.SendDebugLog("Done or cancelled Synchronizer..");
-                    Agent = null;
 
                     // Save Finish time, for fRrequency check.
                     string key = string.Empty;
@@ -313,6 +312,7 @@ namespace RalveLix
             finally
             {
                 // Release resources.
+                Agent = null;
                 agent1.Dispose();
                 agent2.Dispose();
             }

@@ -1,7 +1,8 @@
 // Stand-in for Microsoft Sync Framework 2.1 (not served by any package registry here): only the
 // members that BackupToFileSystemJob calls. It synchronizes two folders for real: each provider
 // compares its replica with the metadata file the last synchronization left, and the
-// orchestrator applies the local replica's changes to the remote one, then the remote's to the local.
+// orchestrator applies the local replica's changes to the remote one and, unless the direction is
+// Upload, the remote's to the local.
 using System;
 using System.Collections.Generic;
 using System.IO;
