@@ -379,7 +379,7 @@ namespace RalveLix
                 }
                 if (ignoreThoseWithoutHints)
                 {
-                    if (DateToPathHelper.DoesFolderContainsHint(fileWithPath))
+                    if (DateToPathHelper.DoesFolderContainsHint(pair.Value.ActualFolderName))
                     {
                         StaticUtil.SendDebugLog(string.Format("Ignoring album: {0}", fileWithPath));
                         continue;

@@ -98,6 +98,13 @@ namespace RalveLix.Tests
             InMemoryData data = TestFolders.Data();
             data.userSettings.emailsToSend = string.Join(";", addresses);
             data.userSettings.folderFinal = MakeAlbum(data, DateTime.Today.AddYears(-4), "a.jpg", "b.jpg", "c.jpg");
+            // A newer album, already tagged: its name holds a hint.
+            DateToPathHelper tagged = new DateToPathHelper(DateTime.Today.AddYears(-3).AddDays(-1), data);
+            string taggedWindowsPath = data.userSettings.folderFinal + "\\" + tagged.GetFolderPath().TrimEnd('\\') + "- Paris";
+            string taggedAlbum = taggedWindowsPath.Replace('\\', '/');
+            Directory.CreateDirectory(taggedAlbum);
+            symlink(taggedAlbum, taggedWindowsPath);
+            TestFolders.Photo(taggedAlbum + "/d.jpg");
             ICronJobWorker job = new SendPhotosJob("SendPhotosJob", GlobalCache.ONE_MINUTE, 1, GlobalCache.ALLTHREAD_MUTEX);
             Assert.True(job.IsReadyToStart(data));
             job.DoStuff(data);
@@ -114,7 +121,7 @@ namespace RalveLix.Tests
             foreach (string address in addresses)
             {
                 List<MimeMessage> mails = Mailbox(address);
-                Assert.Equal(3, mails.Count);
+                Assert.Equal(4, mails.Count);
                 Assert.All(mails, mail => Assert.Contains("(" + GlobalCache.SendersKey + ")", mail.Subject));
                 Assert.StartsWith(Messages.SubjectWelcomeMessage, mails[0].Subject);
 
@@ -132,6 +139,9 @@ namespace RalveLix.Tests
 
                 Assert.StartsWith(Messages.SubjectPleaseTagFolder, mails[2].Subject);
                 Assert.Equal(3, mails[2].Attachments.Count());
+                // The album without a hint is offered first, then the newer hinted one.
+                Assert.Contains(new DateToPathHelper(DateTime.Today.AddYears(-4), data).GetFolderName(), mails[2].HtmlBody);
+                Assert.Contains("- Paris", mails[3].HtmlBody);
 
                 FileBasedDB settings = new FileBasedDB(data.globalCache.rootSettingFolder + address + ".txt");
                 Assert.Equal(SendPhotosJob.DefaultIntervalInMinutes.Key, settings.ReadInt("IntervalInMinutes"));
@@ -141,7 +151,7 @@ namespace RalveLix.Tests
 
             ICronJobWorker job = new SendPhotosJob("SendPhotosJob", GlobalCache.ONE_MINUTE, 1, GlobalCache.ALLTHREAD_MUTEX);
             job.DoStuff(data);
-            Assert.All(addresses, address => Assert.Equal(3, Mailbox(address).Count));
+            Assert.All(addresses, address => Assert.Equal(4, Mailbox(address).Count));
         }
 
         static string Reply(string from, string subject, string body)
