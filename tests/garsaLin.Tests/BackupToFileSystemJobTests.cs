@@ -16,11 +16,7 @@ namespace RalveLix.Tests
             File.WriteAllText(Path.Combine(source, "2015/june/a.jpg"), "first photo");
             File.WriteAllText(Path.Combine(source, "2015/june/b.jpg"), "second photo");
 
-            InMemoryData data = TestFolders.Data();
-            data.userSettings.EnableBackup = true;
-            data.userSettings.SourcePath = source;
-            data.userSettings.DestinationPathOne = destination;
-            data.userSettings.BackupFrequencyInSeconds = 0;
+            InMemoryData data = TestFolders.BackupData(source, destination);
             ICronJobWorker job = new BackupToFileSystemJob("BackupToFileSystemJob1", GlobalCache.ONE_MINUTE, 1, 1, GlobalCache.ALLTHREAD_MUTEX);
             Assert.True(job.IsReadyToStart(data));
 
@@ -66,11 +62,7 @@ namespace RalveLix.Tests
             File.WriteAllText(Path.Combine(source, "2015/a.jpg"), "first photo");
             File.WriteAllText(Path.Combine(destination, "2015"), "in the way");
             File.WriteAllText(Path.Combine(source, "b.jpg"), "second photo");
-            InMemoryData data = TestFolders.Data();
-            data.userSettings.EnableBackup = true;
-            data.userSettings.SourcePath = source;
-            data.userSettings.DestinationPathOne = destination;
-            data.userSettings.BackupFrequencyInSeconds = 0;
+            InMemoryData data = TestFolders.BackupData(source, destination);
             ICronJobWorker job = new BackupToFileSystemJob("BackupToFileSystemJob1", GlobalCache.ONE_MINUTE, 1, 1, GlobalCache.ALLTHREAD_MUTEX);
 
             // A file stands where the folder 2015 must be made, so this pass fails.

@@ -19,13 +19,9 @@ namespace RalveLix.Tests
             string source = Path.Combine(root, "source");
             string destination = Path.Combine(root, "destination");
             File.WriteAllText(Path.Combine(source, "a.jpg"), "photo");
-            InMemoryData data = TestFolders.Data();
+            InMemoryData data = TestFolders.BackupData(source, destination);
             data.userSettings.folderList.Add(TestFolders.New());
             data.userSettings.folderFinal = root;
-            data.userSettings.EnableBackup = true;
-            data.userSettings.SourcePath = source;
-            data.userSettings.DestinationPathOne = destination;
-            data.userSettings.BackupFrequencyInSeconds = 0;
 
             // A thread that runs a Dispatcher, as the window's does.
             Dispatcher dispatcher = null;

@@ -40,6 +40,19 @@ namespace RalveLix.Tests
         }
 
         /// <summary>
+        /// Data() with backup one on, from source to destination, due at every pass.
+        /// </summary>
+        public static InMemoryData BackupData(string source, string destination)
+        {
+            InMemoryData data = Data();
+            data.userSettings.EnableBackup = true;
+            data.userSettings.SourcePath = source;
+            data.userSettings.DestinationPathOne = destination;
+            data.userSettings.BackupFrequencyInSeconds = 0;
+            return data;
+        }
+
+        /// <summary>
         /// An 800x600 JPEG as a camera leaves it, once tagged on Windows: 72 dots per inch in its
         /// JFIF header and, in an EXIF segment, the comment (0x9c9c) and keywords (0x9c9e) that
         /// HelperFunctions reads. libgdiplus writes neither, and fails to set an empty tag.
