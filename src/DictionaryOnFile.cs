@@ -24,6 +24,7 @@ namespace RalveLix
     {
         string fileName = string.Empty;
         Dictionary<string, object> dict = new Dictionary<string, object>();
+        HashSet<string> deletedKeys = new HashSet<string>();
         public DictionaryOnFile(string fileName)
         {
             this.fileName = fileName;
@@ -56,8 +57,12 @@ namespace RalveLix
             {
                 // The merge only adds keys that are not yet in memory. In-memory values therefore
                 // win over the file, and entries other instances wrote since loading are kept. A
-                // key removed with Delete comes back if the file still holds it.
+                // key removed with Delete is dropped again after the merge.
                 RefreshFromFile(fileName, dict); // Read previous entries
+                foreach (string key in deletedKeys)
+                {
+                    dict.Remove(key);
+                }
                 IList<string> fileLines = new List<string>();
                 foreach (var item in dict)
                 {
@@ -77,6 +82,7 @@ namespace RalveLix
         {
             if (value == null)
                 value = string.Empty;
+            deletedKeys.Remove(key);
 
             if (dict.ContainsKey(key) == false)
             {
@@ -94,6 +100,7 @@ namespace RalveLix
             if (dict.ContainsKey(key))
             {
                 dict.Remove(key);
+                deletedKeys.Add(key);
                 isDirty = true;
             }
         }
@@ -121,9 +128,9 @@ namespace RalveLix
                 IEnumerable<string> lines = File.ReadLines(fileName);
                 foreach (var item in lines)
                 {
-                    // Only the first two parts of the split are used. A line with no '=' makes
-                    // arr[1] throw, and any text after a second '=' is dropped.
-                    string[] arr = item.Split('=');
+                    // The line splits at its first '=', so a value may hold '='. A line with no
+                    // '=' makes arr[1] throw.
+                    string[] arr = item.Split(new char[] { '=' }, 2);
                     if (existingDict.ContainsKey(arr[0].Trim()) == false)
                     {
                         existingDict.Add(arr[0].Trim(), arr[1].Trim());

@@ -30,9 +30,9 @@ namespace RalveLix
                     for (int index = 0; index < lines.Length; index++)
                     {
                         string line = lines[index];
-                        if (line.ToLower().StartsWith(key.ToLower()))
+                        if (line.ToLower().StartsWith(key.ToLower() + "="))
                         {
-                            string[] keyValue = line.Split('=');
+                            string[] keyValue = line.Split(new char[] { '=' }, 2);
                             keyValue[1] = value.Trim();
                             lines[index] = string.Join("=", keyValue).Trim();
                             break;
@@ -72,11 +72,11 @@ namespace RalveLix
             {
                 return null;
             }
-            IEnumerable<string> lines = from line in File.ReadLines(fileName) where line.ToLower().StartsWith(key.ToLower()) select line;
+            IEnumerable<string> lines = from line in File.ReadLines(fileName) where line.ToLower().StartsWith(key.ToLower() + "=") select line;
             if (lines.Count() > 0)
             {
                 string valuePair = lines.First();
-                string[] keyValue = valuePair.Split('=');
+                string[] keyValue = valuePair.Split(new char[] { '=' }, 2);
                 return keyValue[1];
             }
             return null;

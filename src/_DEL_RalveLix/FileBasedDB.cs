@@ -15,8 +15,8 @@ using System.Windows;
 namespace _DEL_RalveLix
 {
     /// <summary>
-    /// Line-based key=value file that is read on every call with no caching. Matching is by
-    /// case-insensitive prefix, not by exact key.
+    /// Line-based key=value file that is read on every call with no caching. Keys match whole
+    /// and case-insensitively; a value may hold '='.
     /// </summary>
     public class FileBasedDB
     {
@@ -45,12 +45,12 @@ namespace _DEL_RalveLix
                     for (int i = 0; i < allLines.Length; i++)
                     {
                         string item = allLines[i];
-                        // Prefix match, so for key "a" an existing line "ab=..." is the one
+                        // The key and its '=' must match, so for key "a" a line "ab=..." is not
                         // updated. Only the first matching line changes.
-                        if (item.ToLower().StartsWith(key.ToLower()))
+                        if (item.ToLower().StartsWith(key.ToLower() + "="))
                         {
                             //found
-                            string[] arr = item.Split('=');
+                            string[] arr = item.Split(new char[] { '=' }, 2);
                             arr[1] = value.Trim();
                             allLines[i] = string.Join("=", arr).Trim();
                             break;
@@ -65,21 +65,25 @@ namespace _DEL_RalveLix
         {
             if (File.Exists(fileName) == false)
                 return null;
-            // The same prefix rule as Write. Taking First means the earliest matching line in the
-            // file wins.
-            var srcFiles = from line in File.ReadLines(fileName)
-                           where line.ToLower().StartsWith(key.ToLower())
-                           select line;
-
-            if (srcFiles.Count() > 0)
+            // Under the same lock as Write, so a Write rewriting the file is not read halfway.
+            lock (myLock)
             {
-                string resultLine = srcFiles.First();
-                string[] arr = resultLine.Split('=');
+                // The same key rule as Write. Taking First means the earliest matching line in
+                // the file wins.
+                var srcFiles = from line in File.ReadLines(fileName)
+                               where line.ToLower().StartsWith(key.ToLower() + "=")
+                               select line;
 
-                return arr[1];
+                if (srcFiles.Count() > 0)
+                {
+                    string resultLine = srcFiles.First();
+                    string[] arr = resultLine.Split(new char[] { '=' }, 2);
+
+                    return arr[1];
+                }
+                else
+                    return null;
             }
-            else
-                return null;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace RalveLix.Tests
         }
 
         [Fact]
-        public void FileBasedDBMatchesKeysByPrefixAndUpdatesInPlace()
+        public void FileBasedDBMatchesWholeKeysAndUpdatesInPlace()
         {
             string file = Path.Combine(TestFolders.New(), "settings.txt");
             FileBasedDB db = new FileBasedDB(file);
@@ -45,12 +45,26 @@ namespace RalveLix.Tests
 
             Assert.Equal(new[] { "IntervalInMinutes=360", "LastSent=x" }, File.ReadAllLines(file));
             Assert.Equal(360, db.ReadInt("intervalinminutes"));
-            Assert.Equal("x", db.Read("Last"));
+            Assert.Null(db.Read("Last"));
             Assert.Null(db.ReadDateTime("LastSent"));
+
+            // A key that begins another is a key of its own, and a value may hold '='.
+            db.Write("Last", "a=b");
+            db.Write("Last", "c=d");
+            Assert.Equal(new[] { "IntervalInMinutes=360", "LastSent=x", "Last=c=d" }, File.ReadAllLines(file));
+            Assert.Equal("c=d", db.Read("last"));
+
+            // The older copy of the class keeps the same rules.
+            _DEL_RalveLix.FileBasedDB older = new _DEL_RalveLix.FileBasedDB(Path.Combine(TestFolders.New(), "older.txt"));
+            older.Write("ab", "1=2");
+            older.Write("a", "3");
+            older.Write("ab", "4=5");
+            Assert.Equal("4=5", older.Read("AB"));
+            Assert.Equal("3", older.Read("a"));
         }
 
         [Fact]
-        public void DictionaryOnFileMergesOnFlushAndKeepsItsOwnValues()
+        public void DictionaryOnFileMergesOnFlushAndKeepsItsOwnValuesAndDeletions()
         {
             string file = Path.Combine(TestFolders.New(), "replica.txt");
             File.WriteAllLines(file, new[] { "shared = old", "kept=1" });
@@ -62,9 +76,12 @@ namespace RalveLix.Tests
             Assert.Equal("1", first.Get("kept"));
             Assert.Equal("none", first.Get("other", "none"));
             Assert.Throws<Exception>(() => first.Get("missing"));
+            first.Delete("kept");
+            first.Set("url", "a=b");
             first.Flush();
 
-            Assert.Equal(new[] { "kept=1", "other=2", "shared=new" }, File.ReadAllLines(file).OrderBy(line => line));
+            Assert.Equal(new[] { "other=2", "shared=new", "url=a=b" }, File.ReadAllLines(file).OrderBy(line => line));
+            Assert.Equal("a=b", new DictionaryOnFile(file).Get("url"));
         }
     }
 }
