@@ -83,7 +83,7 @@ namespace RalveLix
                 //The client disconnects from the server when being disposed
                 using (Pop3Client client = new Pop3Client())
                 {
-                    client.Connect(server, 110, false);
+                    client.Connect(server, 995, true);
                     client.Authenticate(user, password);
 
                     int messageCount = client.GetMessageCount();
@@ -119,7 +119,8 @@ namespace RalveLix
                                     if (string.IsNullOrEmpty(textBody))
                                     {
                                         StaticUtil.SendLog("Couldn't parse email..");
-                                        return commandList;
+                                        client.DeleteMessage(i);
+                                        continue;
                                     }
 
                                 }
@@ -135,6 +136,9 @@ namespace RalveLix
                                 if (textBody.Length > 0)
                                 {
                                     int posOfParams = textBody.IndexOf("\r\n\r\n");
+                                    // A body of one paragraph is all command.
+                                    if (posOfParams < 0)
+                                        posOfParams = textBody.Length;
                                     if (posOfParams >= 0)
                                     {
                                         textBody = textBody.Substring(0, posOfParams);  //Remove parameters, if any..
@@ -272,7 +276,7 @@ namespace RalveLix
                 if (string.IsNullOrEmpty(s) || !StaticUtil.IsValidEmail(s))
                 {
                     StaticUtil.SendDebugLog(string.Format("Invalid or blank email address: {0}", s));
-                    break;
+                    continue;
                 }
 
                 foundCommands = new List<KeyValuePair<string, string>>();

@@ -1,8 +1,9 @@
 // Stand-in for the SMTP relay and the POP3 mailbox that SendPhotosJob, StaticUtil.EmailToUser and
 // ReceiveCommandsJob talk to, which can't be had here. SMTP (EHLO, STARTTLS with the self-signed
 // mailserver.pfx, AUTH LOGIN, MAIL FROM, RCPT TO, DATA, QUIT) stores each message it receives as an
-// .eml file in the folder of each recipient under the root folder; POP3 (USER, PASS, STAT, RETR,
-// DELE, QUIT) serves the .eml files of the folder named by USER. Any login is accepted.
+// .eml file in the folder of each recipient under the root folder; POP3 over TLS from the first
+// byte, with the same certificate (USER, PASS, STAT, RETR, DELE, QUIT), serves the .eml files of
+// the folder named by USER. Any login is accepted.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,7 +25,7 @@ namespace MailServer
         readonly TcpListener smtpListener;
         readonly TcpListener popListener;
 
-        public MailServer(string rootFolder, int smtpPort = 587, int popPort = 110)
+        public MailServer(string rootFolder, int smtpPort = 587, int popPort = 995)
         {
             this.rootFolder = rootFolder;
             string pfx = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mailserver.pfx");
@@ -43,7 +44,7 @@ namespace MailServer
             using (MailServer server = new MailServer(args[0]))
             {
                 server.Start();
-                Console.WriteLine("SMTP on 127.0.0.1:587, POP3 on 127.0.0.1:110, mailboxes under {0}. Press Enter to stop.", args[0]);
+                Console.WriteLine("SMTP on 127.0.0.1:587, POP3 over TLS on 127.0.0.1:995, mailboxes under {0}. Press Enter to stop.", args[0]);
                 Console.ReadLine();
             }
         }
@@ -208,7 +209,9 @@ namespace MailServer
 
         void ServePop(Stream stream)
         {
-            Session session = new Session(stream);
+            SslStream ssl = new SslStream(stream, false);
+            ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
+            Session session = new Session(ssl);
             session.Writer.WriteLine("+OK stand-in POP3 ready");
             string user = null;
             List<string> messages = null;

@@ -93,10 +93,13 @@ namespace OpenPop.Mime
         }
 
         /// <summary>
-        /// The decoded body in its charset, with its line endings as sent.
+        /// The decoded body in its charset, with its line endings as sent; empty for a part with no
+        /// body.
         /// </summary>
         public string GetBodyAsText()
         {
+            if (part.Content == null)
+                return string.Empty;
             using (MemoryStream content = new MemoryStream())
             {
                 part.Content.DecodeTo(content);

@@ -154,10 +154,10 @@ namespace RalveLix.Tests
             Assert.All(addresses, address => Assert.Equal(4, Mailbox(address).Count));
         }
 
-        static string Reply(string from, string subject, string body)
+        static string Reply(string from, string subject, string body, string quote = "\r\n\r\n> the e-mail answered\r\n")
         {
             return "From: " + from + "\r\nTo: " + GlobalCache.popEmail + "\r\nSubject: " + subject +
-                   "\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\n" + body + "\r\n\r\n> the e-mail answered\r\n";
+                   "\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\n" + body + quote;
         }
 
         [Fact]
@@ -175,12 +175,14 @@ namespace RalveLix.Tests
 
             string mailbox = server.MailboxFolder(GlobalCache.popEmail);
             Directory.CreateDirectory(mailbox);
-            // Newest first: the rotation is applied before the deletion.
+            // Newest first: the rotation is applied before the deletion. An empty reply, read
+            // first, is dropped, and a reply of one paragraph is a command.
             File.WriteAllText(Path.Combine(mailbox, "1.eml"), Reply(addresses[0], "Re: " + surprise, "!delete"));
             File.WriteAllText(Path.Combine(mailbox, "2.eml"), Reply(addresses[0], "Re: " + surprise, "!rotate90"));
-            File.WriteAllText(Path.Combine(mailbox, "3.eml"), Reply(addresses[1], "Re: " + album, "!slower"));
+            File.WriteAllText(Path.Combine(mailbox, "3.eml"), Reply(addresses[1], "Re: " + album, "!slower\r\n", ""));
             File.WriteAllText(Path.Combine(mailbox, "4.eml"), Reply("stranger@test.example", "Re: " + surprise, "!delete"));
             File.WriteAllText(Path.Combine(mailbox, "5.eml"), Reply(addresses[1], "Re: Surprise!", "!faster"));
+            File.WriteAllText(Path.Combine(mailbox, "6.eml"), Reply(addresses[1], "Re: " + album, "", ""));
 
             ICronJobWorker job = new ReceiveCommandsJob("ReceiveCommandsJob", GlobalCache.ONE_MINUTE, 1, GlobalCache.ALLTHREAD_MUTEX);
             Assert.True(job.IsReadyToStart(data));
