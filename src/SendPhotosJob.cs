@@ -300,9 +300,11 @@ namespace RalveLix
 
 
                 int filesToPick = fileList.Length > picCount ? picCount : fileList.Length;
+                HashSet<int> drawnIndexes = new HashSet<int>();
                 // Draws until enough distinct resized files exist; a file that fails to resize or
-                // repeats costs another draw. Cancellation is the only other way out.
-                while (retList.Count() < filesToPick)
+                // repeats costs another draw. Once every file has been drawn, what was resized is
+                // all there is, and cancellation also ends the draws.
+                while (retList.Count() < filesToPick && drawnIndexes.Count < fileList.Length)
                 {
                     if (ShouldIStop)
                         return new Dictionary<string, string>();
@@ -310,6 +312,7 @@ namespace RalveLix
                     // Random.Next has an exclusive upper bound, so every index in the array can be
                     // drawn.
                     int randomIndex = randomizer.Next(0, fileList.Length);
+                    drawnIndexes.Add(randomIndex);
                     string hashOfPath = string.Empty;
                     string newFileWithPath = StaticUtil.ResizeImage(SendPhotosJob.width, fileList[randomIndex], ref hashOfPath);
                     if (!string.IsNullOrEmpty(newFileWithPath))
@@ -367,7 +370,7 @@ namespace RalveLix
                 if (dictHistoryList.ContainsKey(keyForHistory))
                     continue;
 
-                if (Directory.GetFiles(fileWithPath, "*.jpg").Length == 0)
+                if (!Directory.Exists(fileWithPath) || Directory.GetFiles(fileWithPath, "*.jpg").Length == 0)
                 {
                     continue;
                 }
@@ -643,6 +646,9 @@ namespace RalveLix
                         int totalLines = File.ReadAllLines(indexFileWithPath).Count();
 
                         string[] myList = null;
+                        // One Random for all attempts, so attempts made in quick succession do not
+                        // all draw the same line.
+                        Random randomizer = new Random();
 
                         // Makes totalLines + 1 random attempts, so a photo may be skipped even if
                         // an unsent jpg exists. myList[2] requires at least three tab-separated
@@ -652,9 +658,6 @@ namespace RalveLix
                             if (ShouldIStop)
                                 return new Dictionary<string, string>();
 
-                            // This creates a new time-seeded Random on each attempt, so attempts
-                            // made in quick succession can return the same line.
-                            Random randomizer = new Random();
                             int randomLineNumber = randomizer.Next(1, totalLines + 1);
 
                             string firstLine = File.ReadLines(indexFileWithPath).Skip(randomLineNumber - 1).Take(1).First();

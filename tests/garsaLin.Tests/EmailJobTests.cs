@@ -105,6 +105,10 @@ namespace RalveLix.Tests
             Directory.CreateDirectory(taggedAlbum);
             symlink(taggedAlbum, taggedWindowsPath);
             TestFolders.Photo(taggedAlbum + "/d.jpg");
+            // The newest album of all stands outside its year and month folders, where the
+            // program does not look for it.
+            DateToPathHelper moved = new DateToPathHelper(DateTime.Today.AddYears(-2).AddDays(-2), data);
+            Directory.CreateDirectory(data.userSettings.folderFinal.Replace('\\', '/') + "/" + moved.GetFolderName());
             ICronJobWorker job = new SendPhotosJob("SendPhotosJob", GlobalCache.ONE_MINUTE, 1, GlobalCache.ALLTHREAD_MUTEX);
             Assert.True(job.IsReadyToStart(data));
             job.DoStuff(data);
@@ -152,6 +156,24 @@ namespace RalveLix.Tests
             ICronJobWorker job = new SendPhotosJob("SendPhotosJob", GlobalCache.ONE_MINUTE, 1, GlobalCache.ALLTHREAD_MUTEX);
             job.DoStuff(data);
             Assert.All(addresses, address => Assert.Equal(4, Mailbox(address).Count));
+        }
+
+        [Fact]
+        public void AnAlbumOfPhotosThatFailToResizeGivesWhatItCan()
+        {
+            string album = TestFolders.New();
+            string[] files = Enumerable.Range(0, 10).Select(n => Path.Combine(album, "p" + n + ".jpg")).ToArray();
+            TestFolders.Photo(files[0]);
+            TestFolders.Photo(files[1]);
+            foreach (string broken in files.Skip(2))
+                File.WriteAllText(broken, "not a photo");
+
+            SendPhotosJob job = new SendPhotosJob("SendPhotosJob", GlobalCache.ONE_MINUTE, 1, GlobalCache.ALLTHREAD_MUTEX);
+            System.Threading.Tasks.Task<Dictionary<string, string>> picking = System.Threading.Tasks.Task.Run(() => job.RandomPicsFromFolder(files, GlobalCache.DefaultAlbumPictureCount, "folder"));
+            bool done = picking.Wait(60000);
+            job.ShouldIStop = true;
+            Assert.True(done);
+            Assert.Equal(2, picking.Result.Count);
         }
 
         static string Reply(string from, string subject, string body, string quote = "\r\n\r\n> the e-mail answered\r\n")
