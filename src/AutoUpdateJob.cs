@@ -34,13 +34,13 @@ namespace RalveLix
             InMemoryData data = (InMemoryData)parameter;
             if (data.globalCache.TestMode)
             {
-                UpdateIfAvailable(data, CheckForUpdateURL, "http://downloads.example/builds/garsaLinTest.exe?v=" + nextRandomNumber.ToString(),
-                                         "http://downloads.example/builds/UpdateModule.exe?v=" + nextRandomNumber.ToString());
+                UpdateIfAvailable(data, CheckForUpdateURL, "https://downloads.example/builds/garsaLinTest.exe?v=" + nextRandomNumber.ToString(),
+                                         "https://downloads.example/builds/UpdateModule.exe?v=" + nextRandomNumber.ToString());
             }
             else
             {
-                UpdateIfAvailable(data, CheckForUpdateURL, "http://downloads.example/builds/garsaLin.exe?v=" + nextRandomNumber.ToString(),
-                                          "http://downloads.example/builds/UpdateModule.exe?v=" + nextRandomNumber.ToString());
+                UpdateIfAvailable(data, CheckForUpdateURL, "https://downloads.example/builds/garsaLin.exe?v=" + nextRandomNumber.ToString(),
+                                          "https://downloads.example/builds/UpdateModule.exe?v=" + nextRandomNumber.ToString());
             }
         }
         public void UpdateIfAvailable(InMemoryData data, string url, string appUrl, string updateModuleUrl)
@@ -145,10 +145,13 @@ namespace RalveLix
             try
             {
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(@url);
-                HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
-                Stream stream = webResponse.GetResponseStream();
-                StreamReader reader = new StreamReader(stream);
-                string line = reader.ReadToEnd();
+                string line;
+                using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
+                using (Stream stream = webResponse.GetResponseStream())
+                using (StreamReader reader = new StreamReader(stream))
+                {
+                    line = reader.ReadToEnd();
+                }
                 var versionResult = line.Split(';');
                 string versionStringPair = versionResult[0];
                 string[] versionPair = versionStringPair.Split('=');

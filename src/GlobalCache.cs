@@ -40,9 +40,9 @@ namespace RalveLix
         /// </summary>
         public static int ONE_HOUR_SECONDS = (60 * 60) / 5;
         /// <summary>
-        /// (720 * 2) / 5 = 288.
+        /// 720 * 2 = 1440.
         /// </summary>
-        public static int TWO_HOURS = (ONE_HOUR_SECONDS * 2)/5;
+        public static int TWO_HOURS = ONE_HOUR_SECONDS * 2;
         public static int HALF_SECOND = 500;
         public static string ImageComment = "www.photos.example - Take control of your photos";
 

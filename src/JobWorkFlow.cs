@@ -60,10 +60,12 @@ namespace RalveLix
 
         private void WaitWithoutBlock()
         {
-            if (null != internalThread)
+            Thread stoppingThread = internalThread;
+            if (null != stoppingThread)
             {
-                internalThread.Join();
-                internalThread = null;
+                stoppingThread.Join();
+                // A tick may have started a new run meanwhile; only the joined thread is cleared.
+                Interlocked.CompareExchange(ref internalThread, null, stoppingThread);
                 worker.JobLog(string.Format("Stopped."));
             }
         }
