@@ -130,7 +130,7 @@ namespace RalveLix
             string dateString = year + " - " + month + " - " + day + " 00:00:00";
             try
             {
-                DateTime eventDate = DateTime.Parse(dateString);
+                DateTime eventDate = DateTime.Parse(dateString, CultureInfo.InvariantCulture);
                 return eventDate;
             }
             catch

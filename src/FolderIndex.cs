@@ -157,11 +157,11 @@ namespace RalveLix
                 }                
                 string folderName = Path.GetFileName(folder);
                 bool monthExists = false;
-                // A folder is kept only if its name contains a full month name in the current
-                // culture.
+                // A folder is kept only if its name contains a full month name as DateToPathHelper
+                // writes it, in the invariant culture.
                 for (int i = 1; i<=12; i++)
                 {
-                    string  monthFullName = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(i);
+                    string  monthFullName = CultureInfo.InvariantCulture.DateTimeFormat.GetMonthName(i);
                     if (true == folderName.Contains(monthFullName))
                     {
                         monthExists = true;
@@ -203,7 +203,7 @@ namespace RalveLix
             folderName = Path.GetFileName(folderName);
             for (int i = 1; i <= 12; i++)
             {
-                string monthFullName = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(i);                
+                string monthFullName = CultureInfo.InvariantCulture.DateTimeFormat.GetMonthName(i);                
                 if (monthFullName.ToUpper() == folderName.ToUpper())
                 {
                     return true;

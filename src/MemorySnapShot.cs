@@ -32,19 +32,23 @@ namespace RalveLix
 
         public static long CaptureWorkingssetNonPaged_TaskManager()
         {
-            Process proc = Process.GetCurrentProcess();
-            proc.Refresh();
-            var procName = Process.GetCurrentProcess();
-            // Reads the "Working Set - Private" counter of the Process category, looked up by
-            // process name.
-            PerformanceCounter pc = new PerformanceCounter
+            using (Process proc = Process.GetCurrentProcess())
+            using (var procName = Process.GetCurrentProcess())
             {
-                CategoryName = "Process",
-                CounterName = @"Working Set - Private",
-                InstanceName = procName.ProcessName
-            };
-            int mem = (int)(pc.NextValue());
-            return mem;
+                proc.Refresh();
+                // Reads the "Working Set - Private" counter of the Process category, looked up by
+                // process name.
+                using (PerformanceCounter pc = new PerformanceCounter
+                {
+                    CategoryName = "Process",
+                    CounterName = @"Working Set - Private",
+                    InstanceName = procName.ProcessName
+                })
+                {
+                    long mem = (long)(pc.NextValue());
+                    return mem;
+                }
+            }
         }
 
         public static long DumpCurrentStat(long baseline=0)

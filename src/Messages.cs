@@ -90,7 +90,7 @@ That's it for today. Will send another surprise tomorrow if I find one.
         /// </summary>
         public static string MessageSpeedAdjusted = "Your new speed is - <b>{0}</b>. you will receive TAG emails <b>{1}</b>.";
 
-        public static string MessageSpeedStopped = "Your new speed is - <b>{0}</b>. You will <b>not receive any email</b`>. Feel free to start again later, just email with any speed setting.";
+        public static string MessageSpeedStopped = "Your new speed is - <b>{0}</b>. You will <b>not receive any email</b>. Feel free to start again later, just email with any speed setting.";
 
         public static string SubjectSpeedAdjusted = "Email frequency adjusted";
 

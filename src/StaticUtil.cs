@@ -294,9 +294,9 @@ namespace RalveLix
                         smtp.Send(mm);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    SendLog($"Emailing to user: {emailToSendTo}, subject: {subject}");
+                    SendLog($"Emailing to user: {emailToSendTo}, subject: {subject} failed. Error: {ex.Message}");
                 }
 
             }
@@ -515,9 +515,9 @@ namespace RalveLix
             using (Stream BitmapStream = System.IO.File.Open(fileName, System.IO.FileMode.Open))
             {
                 // The Bitmap copy is made while the stream is still open, because GDI+ images read
-                // lazily from their stream. The source Image itself is never disposed.
-                Image img = System.Drawing.Image.FromStream(BitmapStream);
-                return new Bitmap(img);
+                // lazily from their stream. The source Image is disposed once copied.
+                using (Image img = System.Drawing.Image.FromStream(BitmapStream))
+                    return new Bitmap(img);
             }
         }
 
@@ -592,11 +592,14 @@ namespace RalveLix
         public static bool _del_ResizeImage(FileInfo file, int maximumEdgeSize, long quality)
         {
             FileStream stream = null;
+            Image inputImage = null;
+            Image newImage = null;
+            Graphics thumbGraph = null;
             try
             {
                 stream = file.OpenRead();
                 Stack<PropertyItem> properties = new Stack<PropertyItem>();
-                Image inputImage = Image.FromStream(stream);
+                inputImage = Image.FromStream(stream);
                 if (inputImage.PropertyItems != null)
                 {
                     foreach (PropertyItem property in inputImage.PropertyItems) properties.Push(property);
@@ -623,8 +626,8 @@ namespace RalveLix
                 // source on either edge.
                 if (newWidth > inputImage.Width || newHeight > inputImage.Height) return false;
 
-                Image newImage = new Bitmap(newWidth, newHeight);
-                Graphics thumbGraph = Graphics.FromImage(newImage);
+                newImage = new Bitmap(newWidth, newHeight);
+                thumbGraph = Graphics.FromImage(newImage);
                 thumbGraph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 thumbGraph.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                 thumbGraph.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
@@ -635,13 +638,17 @@ namespace RalveLix
                 EncoderParameters param = new EncoderParameters(1);
                 param.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
 
+                // The resized photo is made in memory first, so a failure leaves the original file.
+                while (properties.Count > 0) newImage.SetPropertyItem(properties.Pop());
+
+                MemoryStream encoded = new MemoryStream();
+                newImage.Save(encoded, info[1], param);
+
                 File.Delete(file.FullName);
 
                 stream = file.OpenWrite();
 
-                while (properties.Count > 0) newImage.SetPropertyItem(properties.Pop());
-
-                newImage.Save(stream, info[1], param);
+                encoded.WriteTo(stream);
 
                 stream.Close();
                 stream.Dispose();
@@ -655,6 +662,9 @@ namespace RalveLix
             finally
             {
                 if (stream != null) stream.Close();
+                if (thumbGraph != null) thumbGraph.Dispose();
+                if (newImage != null) newImage.Dispose();
+                if (inputImage != null) inputImage.Dispose();
             }
         }
 

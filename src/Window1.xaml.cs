@@ -199,7 +199,7 @@ namespace RalveLix
                 btnStartStop.IsEnabled = false;
             }
 
-            if (btnStartStop.Content.ToString() == "Stop")
+            if (btnStartStop.Content.ToString() == "|| Stop")
             {
                 btnHide.IsEnabled = true;
             }
@@ -255,12 +255,13 @@ namespace RalveLix
             CRegistry registry = new CRegistry();
             registry.BaseRegistryKey = Microsoft.Win32.Registry.CurrentUser;
             registry.SubKey = "Software\\garsaLin\\Settings\\";
-            // A missing or empty AutoUpdate value leaves the check on. bool.Parse accepts only
+            // A missing or empty AutoUpdate value leaves the check on, and "False", stored when
+            // the user turned automatic update off, turns it off. bool.Parse accepts only
             // "True" or "False" in any case and throws otherwise. Window_Loaded catches that, and
             // any other failure here, and simply skips the check.
             if (!string.IsNullOrEmpty(registry.Read("AutoUpdate")))
             {
-                isUpdateDisabled = bool.Parse(registry.Read("AutoUpdate"));
+                isUpdateDisabled = !bool.Parse(registry.Read("AutoUpdate"));
             }
 
             if (isUpdateDisabled)

@@ -19,7 +19,7 @@ namespace RalveLix
             var runningProcesses = Process.GetProcessesByName(processName);
             if (runningProcesses.Length > 1)
             {
-                Window1.ShowError(string.Format("{0}is already running", processName));
+                Window1.ShowError(string.Format("{0} is already running", processName));
                 Application.Current.Shutdown();
             }
         }

@@ -171,6 +171,7 @@ namespace HelperFunctions
                         }
                         break;
 
+                    case null: //End of input
                     case "7": //Exit
                         endSignal = true;
                         // endSignal is already true, so the loop ends without asking whether to
@@ -185,15 +186,15 @@ namespace HelperFunctions
                 Console.WriteLine("Do you want to continue? Y/N");
                 function = Console.ReadLine();
                 // Any answer not starting with n or N keeps the loop running, including an empty
-                // answer.
-                if (function.ToLower().StartsWith("n"))
+                // answer. The end of input ends it.
+                if (function == null || function.ToLower().StartsWith("n"))
                     endSignal = true;
             }
         }
 
         /// <summary>
-        /// Only a ".jpg" extension, in any letter case, is read. Any other extension, ".jpeg"
-        /// included, returns two empty strings without opening the file.
+        /// Only a ".jpg" or ".jpeg" extension, in any letter case, is read. Any other extension
+        /// returns two empty strings without opening the file.
         /// </summary>
         public static void GetEXIFData(string fileName, out string comments, out string tags)
         {
@@ -201,7 +202,7 @@ namespace HelperFunctions
                 throw new FileNotFoundException("Image file not found.", fileName);
 
             //check for file type
-            if (String.Compare(Path.GetExtension(fileName), ".jpg", true) != 0)
+            if (String.Compare(Path.GetExtension(fileName), ".jpg", true) != 0 && String.Compare(Path.GetExtension(fileName), ".jpeg", true) != 0)
             {
                 comments = string.Empty;
                 tags = string.Empty;

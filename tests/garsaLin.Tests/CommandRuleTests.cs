@@ -25,6 +25,19 @@ namespace RalveLix.Tests
         }
 
         [Fact]
+        public void RotatingAJpegFileKeepsItsCommentAndKeywords()
+        {
+            string photo = Path.Combine(TestFolders.New(), "a.jpeg");
+            TestFolders.Photo(photo);
+            using (System.Drawing.Bitmap rotated = HelperFunctions.HelperFunctions.RotateFlip(photo, System.Drawing.RotateFlipType.Rotate90FlipNone))
+            {
+                Assert.Equal(600, rotated.Width);
+                Assert.Equal(GlobalCache.ImageComment, System.Text.Encoding.Unicode.GetString(rotated.GetPropertyItem(0x9c9c).Value));
+                Assert.Equal("Family;Summer", System.Text.Encoding.Unicode.GetString(rotated.GetPropertyItem(0x9c9e).Value));
+            }
+        }
+
+        [Fact]
         public void ParseCommandParamFindsTheSentPhotoOrFolder()
         {
             InMemoryData data = TestFolders.Data();

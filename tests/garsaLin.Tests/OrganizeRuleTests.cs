@@ -93,6 +93,18 @@ namespace RalveLix.Tests
 
             Assert.Equal(new[] { new DateTime(2015, 6, 15), new DateTime(2016, 3, 2) }, shelf.Keys);
             Assert.Equal(new[] { "June 15th @ 2015", "March 2nd @ 2016- Beach Trip" }, shelf.Values.Select(album => album.ActualFolderName));
+
+            // Album names are English, with Gregorian years, whatever the machine's culture.
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+            try
+            {
+                Assert.Equal(shelf.Keys, FolderIndex.LoadShelfIndex(root + "\\out").Keys);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Theory]
