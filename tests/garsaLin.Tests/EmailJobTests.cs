@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using MimeKit;
 using Xunit;
 
@@ -159,7 +160,7 @@ namespace RalveLix.Tests
         }
 
         [Fact]
-        public void AnAlbumOfPhotosThatFailToResizeGivesWhatItCan()
+        public async Task AnAlbumOfPhotosThatFailToResizeGivesWhatItCan()
         {
             string album = TestFolders.New();
             string[] files = Enumerable.Range(0, 10).Select(n => Path.Combine(album, "p" + n + ".jpg")).ToArray();
@@ -169,11 +170,11 @@ namespace RalveLix.Tests
                 File.WriteAllText(broken, "not a photo");
 
             SendPhotosJob job = new SendPhotosJob("SendPhotosJob", GlobalCache.ONE_MINUTE, 1, GlobalCache.ALLTHREAD_MUTEX);
-            System.Threading.Tasks.Task<Dictionary<string, string>> picking = System.Threading.Tasks.Task.Run(() => job.RandomPicsFromFolder(files, GlobalCache.DefaultAlbumPictureCount, "folder"));
-            bool done = picking.Wait(60000);
+            Task<Dictionary<string, string>> picking = Task.Run(() => job.RandomPicsFromFolder(files, GlobalCache.DefaultAlbumPictureCount, "folder"));
+            bool done = await Task.WhenAny(picking, Task.Delay(60000)) == picking;
             job.ShouldIStop = true;
             Assert.True(done);
-            Assert.Equal(2, picking.Result.Count);
+            Assert.Equal(2, (await picking).Count);
         }
 
         static string Reply(string from, string subject, string body, string quote = "\r\n\r\n> the e-mail answered\r\n")
